@@ -148,7 +148,7 @@ namespace SolbeTec.Plugins.RecentWindows.Tests
         [Theory]
         [InlineData(true, new[] { "ts_forest", "spr_player" }, new[] { "obj_enemy", "ts_forest" })]
         [InlineData(false, new[] { "obj_enemy", "ts_forest" }, new[] { "ts_forest", "spr_player" })]
-        public void Shuffling_moves_the_focused_row_to_the_top_and_the_limit_drops_the_oldest(bool _shuffle, string[] _trimmed, string[] _dropppedAgain)
+        public void Shuffling_moves_the_focused_row_to_the_top_and_the_limit_drops_the_oldest(bool _shuffle, string[] _trimmed, string[] _droppedAgain)
         {
             PreferencesManager.Set(Shuffle, _shuffle);
             PreferencesManager.Set(MaxItems, 2);
@@ -161,7 +161,7 @@ namespace SolbeTec.Plugins.RecentWindows.Tests
 
             // The row that went comes back when its window is focused again.
             ResourceEditor.Open(_shuffle ? mObject : mSprite);
-            Assert.Equal(_dropppedAgain, Rows(list));
+            Assert.Equal(_droppedAgain, Rows(list));
         }
 
         [Fact]
