@@ -62,6 +62,14 @@ namespace SolbeTec.Plugins.RecentWindows.Tests
         static string[] Rows(TableListBox _list) =>
             _list.Items.Select(_row => _row.FindGadget<Label>("label")).Select(_l => _l.LocalisationCaption ?? _l.Caption).ToArray();
 
+        static void OpenEditors(params ResourceBase[] _resources)
+        {
+            foreach (var resource in _resources)
+            {
+                ResourceEditor.Open(resource);
+            }
+        }
+
         static string[] Icons(TableListBox _list) => _list.Items.Select(_row => _row.FindGadget<Image>("icon").FontImagePath).ToArray();
 
         static void ClickMenu(TableListBox _list, int _row, string _entry)
@@ -153,10 +161,7 @@ namespace SolbeTec.Plugins.RecentWindows.Tests
             PreferencesManager.Set(Shuffle, _shuffle);
             PreferencesManager.Set(MaxItems, 2);
             var list = OpenPane();
-            foreach (var resource in new ResourceBase[] { mSprite, mObject, mSprite, mTiles })
-            {
-                ResourceEditor.Open(resource);
-            }
+            OpenEditors(mSprite, mObject, mSprite, mTiles);
             Assert.Equal(_trimmed, Rows(list));
 
             // The row that went comes back when its window is focused again.
@@ -189,10 +194,7 @@ namespace SolbeTec.Plugins.RecentWindows.Tests
         public void The_row_menu_moves_the_selection_to_the_top_removes_it_and_clears_all()
         {
             var list = OpenPane();
-            foreach (var resource in new ResourceBase[] { mSprite, mObject, mTiles })
-            {
-                ResourceEditor.Open(resource);
-            }
+            OpenEditors(mSprite, mObject, mTiles);
             list.SelectListItem(1, true);
             list.SelectListItem(2, false);
 
@@ -242,10 +244,7 @@ namespace SolbeTec.Plugins.RecentWindows.Tests
         public void A_changed_preference_takes_effect_from_the_next_focus()
         {
             var list = OpenPane();
-            foreach (var resource in new ResourceBase[] { mSprite, mObject, mTiles })
-            {
-                ResourceEditor.Open(resource);
-            }
+            OpenEditors(mSprite, mObject, mTiles);
 
             PreferencesManager.Set(MaxItems, 1);
             Assert.Equal(3, list.ItemCount);
