@@ -363,14 +363,14 @@ namespace SolbeTec.Plugins.RecentWindows
             RecentWindowInfo info = null;
 
             // Both a window and tab versions, we'll start with the window as a 'unique' identifier
-            Bookmark win = Command.execute("store_bookmark", _window) as Bookmark;
+            Bookmark bookmark = Command.execute("store_bookmark", _window) as Bookmark;
 
-            if (win == null && _workspace != null)
+            if (bookmark == null && _workspace != null)
             {
-                win = Command.execute("store_bookmark", _workspace) as Bookmark;
+                bookmark = Command.execute("store_bookmark", _workspace) as Bookmark;
             }
 
-            if (win == null)
+            if (bookmark == null)
             {
                 return info;
             }
@@ -381,15 +381,15 @@ namespace SolbeTec.Plugins.RecentWindows
 
                 if (_window is DocumentWindow && info.window is DocumentWindow && info.bookmark is DocumentBookmark)
                 {
-                    isSame = ((info.bookmark as DocumentBookmark).isSameWindow(win as DocumentBookmark));
+                    isSame = ((info.bookmark as DocumentBookmark).isSameWindow(bookmark as DocumentBookmark));
                 }
                 else if (info.bookmark is Document2Bookmark)
                 {
-                    isSame = (info.bookmark as Document2Bookmark).isSameDocument(win as Document2Bookmark);
+                    isSame = (info.bookmark as Document2Bookmark).isSameDocument(bookmark as Document2Bookmark);
                 }
                 else
                 {
-                    isSame = info.bookmark.Equals(win);
+                    isSame = info.bookmark.Equals(bookmark);
                 }
 
                 if (isSame)
@@ -411,15 +411,15 @@ namespace SolbeTec.Plugins.RecentWindows
 
                     if (rec.window is DocumentWindow && rec.bookmark is DocumentBookmark)
                     {
-                        isSame = (rec.bookmark as DocumentBookmark).isSameWindow(win as DocumentBookmark);
+                        isSame = (rec.bookmark as DocumentBookmark).isSameWindow(bookmark as DocumentBookmark);
                     }
                     else if (rec.bookmark is Document2Bookmark)
                     {
-                        isSame = (rec.bookmark as Document2Bookmark).isSameDocument(win as Document2Bookmark);
+                        isSame = (rec.bookmark as Document2Bookmark).isSameDocument(bookmark as Document2Bookmark);
                     }
                     else
                     {
-                        isSame = rec.bookmark.Equals(win);
+                        isSame = rec.bookmark.Equals(bookmark);
                     }
 
                     if (isSame)
@@ -433,7 +433,7 @@ namespace SolbeTec.Plugins.RecentWindows
             _isNewWindow = true;
 
             info = CreateWindowInfo();
-            info.bookmark = win;
+            info.bookmark = bookmark;
             info.resourceId = _resourceId;
             info.module = _module;
             info.window = _active;
