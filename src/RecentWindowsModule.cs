@@ -569,14 +569,12 @@ namespace SolbeTec.Plugins.RecentWindows
                     m_resourceId = value;
 
                     // New handlers?
-                    old = m_resourceId;
-
-                    if (old != null)
+                    if (m_resourceId != null)
                     {
-                        if (old is GMSprite || old is GMObject || old is GMTileSet) { // others don't have icons or get complicated sub resources
-                            old.StartWatchingForChange(ResourceIconChanged, "iconPath"); 
+                        if (m_resourceId is GMSprite || m_resourceId is GMObject || m_resourceId is GMTileSet) { // others don't have icons or get complicated sub resources
+                            m_resourceId.StartWatchingForChange(ResourceIconChanged, "iconPath"); 
                         }
-                        old.OnDeleted += OnResourceDeleted;
+                        m_resourceId.OnDeleted += OnResourceDeleted;
                     }
                 }
             }
