@@ -822,16 +822,16 @@ namespace SolbeTec.Plugins.RecentWindows
         {
             if (eMouseButtons.LEFT == WindowManager.MouseButtons)
             {
-                RecentWindowInfo window = _gadget.Tag as RecentWindowInfo;
+                RecentWindowInfo info = _gadget.Tag as RecentWindowInfo;
 
-                if (window == null || _listIndex == -1)
+                if (info == null || _listIndex == -1)
                 {
                     return;
                 }
 
-                if (window.bookmark != null)
+                if (info.bookmark != null)
                 {
-                    Command.execute("restore_bookmark", window.bookmark);
+                    Command.execute("restore_bookmark", info.bookmark);
                 }
             }
             else if (eMouseButtons.RIGHT == WindowManager.MouseButtons)
