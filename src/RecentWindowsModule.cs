@@ -652,12 +652,12 @@ namespace SolbeTec.Plugins.RecentWindows
 
                         if (tabItem != null && tabItem.Destroyed == false)
                         {
-                            string _label;
-                            string[] _loc;
+                            string caption;
+                            string[] captionArguments;
 
-                            DocumentWindow.GetUpdatedLabelInfo(tabItem as DocumentTabItem, _resizeWindow: true, out _label, out _loc);
-                            label.LocalisationArguments = _loc;
-                            label.LocalisationCaption = _label;
+                            DocumentWindow.GetUpdatedLabelInfo(tabItem as DocumentTabItem, _resizeWindow: true, out caption, out captionArguments);
+                            label.LocalisationArguments = captionArguments;
+                            label.LocalisationCaption = caption;
                         }
                     }
                     else
