@@ -807,9 +807,9 @@ namespace SolbeTec.Plugins.RecentWindows
         {
             // Each item is moved to index 0 in turn, so walking in reverse leaves the items on top
             // in their original selection order. For example, A,B moves B then A, which gives A,B.
-            var temp = mList.GadgetSelections.ToList();
-            temp.Reverse();
-            foreach (var item in temp)
+            var selection = mList.GadgetSelections.ToList();
+            selection.Reverse();
+            foreach (var item in selection)
             {
                 mList.MoveListItem(item, 0);
             }
